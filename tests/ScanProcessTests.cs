@@ -25,6 +25,7 @@ namespace AntivirusProject.Tests
             Directory.CreateDirectory(this.folder);
             this.signature = Path.Combine(this.folder, "garlarex.ndb");
             File.WriteAllText(this.signature, "Garlarex.Test:0:*:" + BitConverter.ToString(Encoding.ASCII.GetBytes(Infection)).Replace("-", "") + "\n");
+            File.Copy(this.signature, Path.Combine(Directory.CreateDirectory(Path.Combine(this.data, "database")).FullName, "garlarex.ndb"), true);
             this.regtools.Write("TempFiles", 0);
         }
 
@@ -67,8 +68,6 @@ namespace AntivirusProject.Tests
         [Fact]
         public void ScanListsRemovesOrMovesAsTheSettingsSay()
         {
-            Directory.CreateDirectory(Path.Combine(this.data, "database"));
-            File.Copy(this.signature, Path.Combine(this.data, "database", "garlarex.ndb"), true);
             string infected = this.Write("infected.txt", Infection);
             string nested = this.Write(Path.Combine("sub", "infected.txt"), Infection);
             string clean = this.Write("clean.txt", "clean");
@@ -96,7 +95,6 @@ namespace AntivirusProject.Tests
         [Fact]
         public void StopEndsARunningScanAndIgnoresAnIdleOne()
         {
-            File.Copy(this.signature, Path.Combine(Directory.CreateDirectory(Path.Combine(this.data, "database")).FullName, "garlarex.ndb"), true);
             this.regtools.Write("PathScan", "\"/usr\"");
             this.regtools.Write("ScanRecursivity", 1);
             this.regtools.Write("DoWithFiles", 0);

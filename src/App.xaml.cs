@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace AntivirusProject
@@ -18,9 +19,9 @@ namespace AntivirusProject
                 string quickScanPath = "";
                 for (int i = 0; i != e.Args.Length; ++i)
                 {
-                    // Arguments are joined with no separator, so "a" and "b" give "ab"; any
-                    // non-empty result starts a quick scan.
-                    quickScanPath += e.Args[i];
+                    // An unquoted path with spaces arrives split into several arguments, so they
+                    // are joined with a space; any non-empty result starts a quick scan.
+                    quickScanPath += (i > 0 ? " " : "") + e.Args[i];
                 }
                 if (quickScanPath.Length > 0)
                 {
@@ -48,8 +49,9 @@ namespace AntivirusProject
             // handle command line args of second instance
             if (args.Count > 1)
             {
-                // Only the second entry is scanned; any entries after it are ignored.
-                string filename = args[1];
+                // The first entry is the program itself; the rest are joined as in
+                // Application_Startup.
+                string filename = String.Join(" ", args.Skip(1));
                 if (filename.Length > 0)
                 {
                     mainWindow.ScanSelected(filename);

@@ -248,6 +248,7 @@ namespace AntivirusProject
         /// </summary>
         private void timer_update_Tick(object sender, EventArgs e)
         {
+                this.m_notifyIcon.Icon.Dispose();
                 switch (icon_state)
                 {
                     case 0:
@@ -269,6 +270,7 @@ namespace AntivirusProject
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
+            this.m_notifyIcon.Icon.Dispose();
             switch (icon_state)
             {
                 case 0:
@@ -328,6 +330,7 @@ namespace AntivirusProject
                 // After stopping, the handlers are removed and the object is dropped, so
                 // Window_Closed finds objScan null and does not stop it again.
                 objScan.StopScan();
+                this.m_notifyIcon.Icon.Dispose();
                 this.m_notifyIcon.Icon = new System.Drawing.Icon(Application.GetResourceStream(new Uri("main.ico", UriKind.RelativeOrAbsolute)).Stream);
                 icon_state = 0;
                 this.imgScan.Source = new PngBitmapDecoder(new Uri("pack://application:,,,/garlaRex Free Antivirus;component/Images/start.png"), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
@@ -368,6 +371,7 @@ namespace AntivirusProject
                 imgFinder.Visibility = System.Windows.Visibility.Hidden;
                 this.timer_update.Stop();
                 objScan.StopUpdate();
+                this.m_notifyIcon.Icon.Dispose();
                 this.m_notifyIcon.Icon = new System.Drawing.Icon(Application.GetResourceStream(new Uri("main.ico", UriKind.RelativeOrAbsolute)).Stream);
                 icon_state = 0;
                 this.imgUpdate.Source = new PngBitmapDecoder(new Uri("pack://application:,,,/garlaRex Free Antivirus;component/Images/start.png"), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
@@ -545,7 +549,7 @@ namespace AntivirusProject
             if (checkvalue == 1)
             {
                 checkUpdate.IsChecked = true;
-                checkvalue = Convert.ToInt16(regtools.Read("AfterDay"));
+                checkvalue = Convert.ToInt32(regtools.Read("AfterDay"));
                 // The test is strictly greater: with AfterDay at 3, an update 3.5 days old
                 // triggers a new one, but one exactly 3 days old does not.
                 if ((DateTime.Now.Subtract(lastupdate)).TotalDays > checkvalue)
@@ -566,9 +570,9 @@ namespace AntivirusProject
             if (checkvalue == 1)
                 checkMenu.IsChecked = true;
 
-            // Runs last; LoadFile throws when help.rtf is missing, and by then all settings above
-            // are already applied.
-            LoadFile(regtools.GetMyAppData() + "\\help.rtf", richTextHelp);
+            // Runs last; with help.rtf missing the help tab stays empty.
+            if (File.Exists(regtools.GetMyAppData() + "\\help.rtf"))
+                LoadFile(regtools.GetMyAppData() + "\\help.rtf", richTextHelp);
         }
 
 
@@ -600,6 +604,10 @@ namespace AntivirusProject
                         hk2.SetValue("", "\"" + System.Windows.Forms.Application.ExecutablePath + "\" \"%1\"");
                     }
 
+                    if (hk != null)
+                        hk.Close();
+                    if (hk2 != null)
+                        hk2.Close();
                     hk = null;
                     hk2 = null;
                     hk = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(MenuNameFile);
@@ -842,6 +850,7 @@ namespace AntivirusProject
                 }
                 imgFinder.Visibility = System.Windows.Visibility.Hidden;
                 this.timer.Stop();
+                this.m_notifyIcon.Icon.Dispose();
                 this.m_notifyIcon.Icon = new System.Drawing.Icon(Application.GetResourceStream(new Uri("main.ico", UriKind.RelativeOrAbsolute)).Stream);
                 icon_state = 0;
                 this.imgScan.Source = new PngBitmapDecoder(new Uri("pack://application:,,,/garlaRex Free Antivirus;component/Images/start.png"), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
@@ -924,6 +933,7 @@ namespace AntivirusProject
                     }
                     imgFinder.Visibility = System.Windows.Visibility.Hidden;
                     this.timer_update.Stop();
+                    this.m_notifyIcon.Icon.Dispose();
                     this.m_notifyIcon.Icon = new System.Drawing.Icon(Application.GetResourceStream(new Uri("main.ico", UriKind.RelativeOrAbsolute)).Stream);
                     icon_state = 0;
                     this.imgUpdate.Source = new PngBitmapDecoder(new Uri("pack://application:,,,/garlaRex Free Antivirus;component/Images/start.png"), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];

@@ -107,7 +107,6 @@ namespace AntivirusProject.Tests
 
             ScanProcess idle = new ScanProcess();
             idle.StopScan();
-            idle.StopUpdate();
         }
 
         private string Write(string name, string text)

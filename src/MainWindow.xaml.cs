@@ -557,7 +557,7 @@ namespace AntivirusProject
 
                     
                     // The splash is only created here. CustomWindow_Activated shows it once, and
-                    // VBOXProc_Exited_Update closes it.
+                    // ClamProcess_Exited_Update closes it.
                     splashDlg = new Splash();
                     this.tabControl1.SelectedIndex = 1;
                     
@@ -802,8 +802,8 @@ namespace AntivirusProject
         }
         public void WriteEventProcessScan()
         {
-            objScan.VBOXProc.OutputDataReceived += new DataReceivedEventHandler(VBOXProc_OutputDataReceived);
-            objScan.VBOXProc.Exited += new EventHandler(VBOXProc_Exited);
+            objScan.ClamProcess.OutputDataReceived += new DataReceivedEventHandler(ClamProcess_OutputDataReceived);
+            objScan.ClamProcess.Exited += new EventHandler(ClamProcess_Exited);
         }
         /// <summary>
         /// Removing a new delegate instance works because delegates compare equal by target and
@@ -812,8 +812,8 @@ namespace AntivirusProject
         /// </summary>
         public void DeleteEventProcessScan()
         {
-            objScan.VBOXProc.OutputDataReceived -= new DataReceivedEventHandler(VBOXProc_OutputDataReceived);
-            objScan.VBOXProc.Exited -= new EventHandler(VBOXProc_Exited);
+            objScan.ClamProcess.OutputDataReceived -= new DataReceivedEventHandler(ClamProcess_OutputDataReceived);
+            objScan.ClamProcess.Exited -= new EventHandler(ClamProcess_Exited);
         }
         /// <summary>
         /// Process.Exited normally arrives on a thread-pool thread, so the Invoke branch is the
@@ -821,7 +821,7 @@ namespace AntivirusProject
         /// the scan started, so scan.log is appended to an empty box, and then the Log tab (index
         /// 3) is shown.
         /// </summary>
-        private void VBOXProc_Exited(object sender, EventArgs e)
+        private void ClamProcess_Exited(object sender, EventArgs e)
         {
             if (this.txtScanInfo.Dispatcher.CheckAccess())
             {
@@ -865,7 +865,7 @@ namespace AntivirusProject
         /// Shows only the latest output line. e.Data is null once the output stream closes, which
         /// leaves the box empty.
         /// </summary>
-        private void VBOXProc_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void ClamProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (this.txtScanInfo.Dispatcher.CheckAccess())
             {
@@ -881,19 +881,19 @@ namespace AntivirusProject
 
         public void WriteEventProcessUpdate()
         {
-            objScan.VBOXProc.OutputDataReceived += new DataReceivedEventHandler(VBOXProc_OutputDataReceived_Update);
-            objScan.VBOXProc.Exited += new EventHandler(VBOXProc_Exited_Update);
+            objScan.ClamProcess.OutputDataReceived += new DataReceivedEventHandler(ClamProcess_OutputDataReceived_Update);
+            objScan.ClamProcess.Exited += new EventHandler(ClamProcess_Exited_Update);
         }
         public void DeleteEventProcessUpdate()
         {
-            objScan.VBOXProc.OutputDataReceived -= new DataReceivedEventHandler(VBOXProc_OutputDataReceived_Update);
-            objScan.VBOXProc.Exited -= new EventHandler(VBOXProc_Exited_Update);
+            objScan.ClamProcess.OutputDataReceived -= new DataReceivedEventHandler(ClamProcess_OutputDataReceived_Update);
+            objScan.ClamProcess.Exited -= new EventHandler(ClamProcess_Exited_Update);
         }
         /// <summary>
         /// Records LastUpdate as now whenever the update process exits, whatever its outcome, so
         /// the next automatic update is counted from this moment.
         /// </summary>
-        private void VBOXProc_Exited_Update(object sender, EventArgs e)
+        private void ClamProcess_Exited_Update(object sender, EventArgs e)
         {
             if (this.txtScanInfo.Dispatcher.CheckAccess())
             {
@@ -947,7 +947,7 @@ namespace AntivirusProject
         /// e.Data is null at the end of output, hence the check before Contains. The engine name in
         /// each line is replaced before display.
         /// </summary>
-        private void VBOXProc_OutputDataReceived_Update(object sender, DataReceivedEventArgs e)
+        private void ClamProcess_OutputDataReceived_Update(object sender, DataReceivedEventArgs e)
         {
             String Resultado = e.Data;
             if (Resultado != null)

@@ -5,20 +5,20 @@ using System.IO;
 namespace AntivirusProject
 {
     /// <summary>
-    /// Runs ClamAV's clamscan or freshclam, found beside the program or on PATH. VBOXProc exists
+    /// Runs ClamAV's clamscan or freshclam, found beside the program or on PATH. ClamProcess exists
     /// from construction on, so that MainWindow can attach its handlers before a Start call.
     /// </summary>
     public class ScanProcess
     {
-        public Process VBOXProc = new Process();
+        public Process ClamProcess = new Process();
         private RegistryTools regtools = new RegistryTools();
 
         public ScanProcess()
         {
-            this.VBOXProc.StartInfo.UseShellExecute = false;
-            this.VBOXProc.StartInfo.RedirectStandardOutput = true;
-            this.VBOXProc.StartInfo.CreateNoWindow = true;
-            this.VBOXProc.EnableRaisingEvents = true;
+            this.ClamProcess.StartInfo.UseShellExecute = false;
+            this.ClamProcess.StartInfo.RedirectStandardOutput = true;
+            this.ClamProcess.StartInfo.CreateNoWindow = true;
+            this.ClamProcess.EnableRaisingEvents = true;
         }
 
         /// <summary>
@@ -64,8 +64,8 @@ namespace AntivirusProject
         {
             try
             {
-                if (!this.VBOXProc.HasExited)
-                    this.VBOXProc.Kill();
+                if (!this.ClamProcess.HasExited)
+                    this.ClamProcess.Kill();
             }
             catch (InvalidOperationException)
             {
@@ -80,10 +80,10 @@ namespace AntivirusProject
 
         private void Start(string program, string arguments)
         {
-            this.VBOXProc.StartInfo.FileName = program;
-            this.VBOXProc.StartInfo.Arguments = arguments;
-            this.VBOXProc.Start();
-            this.VBOXProc.BeginOutputReadLine();
+            this.ClamProcess.StartInfo.FileName = program;
+            this.ClamProcess.StartInfo.Arguments = arguments;
+            this.ClamProcess.Start();
+            this.ClamProcess.BeginOutputReadLine();
         }
 
         /// <summary>

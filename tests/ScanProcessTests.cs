@@ -101,9 +101,9 @@ namespace AntivirusProject.Tests
             ScanProcess scan = new ScanProcess();
             scan.StartScan();
             Thread.Sleep(1000);
-            Assert.False(scan.VBOXProc.HasExited);
+            Assert.False(scan.ClamProcess.HasExited);
             scan.StopScan();
-            Assert.True(scan.VBOXProc.WaitForExit(10000));
+            Assert.True(scan.ClamProcess.WaitForExit(10000));
 
             ScanProcess idle = new ScanProcess();
             idle.StopScan();
@@ -139,16 +139,16 @@ namespace AntivirusProject.Tests
             ScanProcess scan = new ScanProcess();
             List<string> lines = new List<string>();
             ManualResetEvent exited = new ManualResetEvent(false);
-            scan.VBOXProc.OutputDataReceived += (sender, e) =>
+            scan.ClamProcess.OutputDataReceived += (sender, e) =>
             {
                 if (e.Data != null)
                     lock (lines)
                         lines.Add(e.Data);
             };
-            scan.VBOXProc.Exited += (sender, e) => exited.Set();
+            scan.ClamProcess.Exited += (sender, e) => exited.Set();
             start(scan);
             Assert.True(exited.WaitOne(60000));
-            scan.VBOXProc.WaitForExit();
+            scan.ClamProcess.WaitForExit();
             return lines;
         }
     }

@@ -75,7 +75,7 @@ namespace AntivirusProject
 
             // If scan.log is missing or unreadable, the error is only written to the console and
             // the log box stays empty.
-            txtScanLogo.Text = "";
+            txtScanLog.Text = "";
             try
             {
                 String line;
@@ -83,7 +83,7 @@ namespace AntivirusProject
                 System.IO.TextReader file = new System.IO.StreamReader(regtools.GetMyAppData() + "\\scan.log");
                 while ((line = file.ReadLine()) != null)
                 {
-                    txtScanLogo.Text += line + Environment.NewLine;
+                    txtScanLog.Text += line + Environment.NewLine;
                 }
                 file.Close();
 
@@ -130,7 +130,7 @@ namespace AntivirusProject
             this.m_notifyIcon.Click += new EventHandler(m_notifyIcon_Click);
             this.m_notifyIcon.Visible = true;
 
-            txtScanLogo.Text = "";
+            txtScanLog.Text = "";
             try
             {
                 String line;
@@ -138,7 +138,7 @@ namespace AntivirusProject
                 System.IO.TextReader file = new System.IO.StreamReader(regtools.GetMyAppData() + "\\scan.log");
                 while ((line = file.ReadLine()) != null)
                 {
-                    txtScanLogo.Text += line + Environment.NewLine;
+                    txtScanLog.Text += line + Environment.NewLine;
                 }
                 file.Close();
 
@@ -300,7 +300,7 @@ namespace AntivirusProject
         }
         private void btnScan_Click(object sender, RoutedEventArgs e)
         {
-            txtScanLogo.Text = "";
+            txtScanLog.Text = "";
             if (scanStatus == 0)
             {
                 // Inside this branch scanStatus is 0, so only a running update blocks a new scan
@@ -337,7 +337,7 @@ namespace AntivirusProject
                 scanStatus = 0;
                 DeleteEventProcessScan();
                 this.objScan = null;
-                txtScanLogo.Text = "Scan Aborted!";
+                txtScanLog.Text = "Scan Aborted!";
                 txtScanInfo.Text = "Scan Aborted!";
                 ResizeWindow(false);
             }
@@ -346,7 +346,7 @@ namespace AntivirusProject
         }
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
-            txtUpdateLogo.Text = "";
+            txtUpdateLog.Text = "";
             if (updateStatus == 0)
             {
                 // Inside this branch updateStatus is 0, so only a running scan blocks a new update
@@ -378,7 +378,7 @@ namespace AntivirusProject
                 updateStatus = 0;
                 DeleteEventProcessUpdate();
                 this.objScan = null;
-                txtUpdateLogo.Text = "Update Aborted!";
+                txtUpdateLog.Text = "Update Aborted!";
                 ResizeWindow(false);
             }
 
@@ -839,7 +839,7 @@ namespace AntivirusProject
                     System.IO.TextReader file = new System.IO.StreamReader(regtools.GetMyAppData() + "\\scan.log");
                     while ((line = file.ReadLine()) != null)
                     {
-                        txtScanLogo.Text += line + Environment.NewLine;
+                        txtScanLog.Text += line + Environment.NewLine;
                     }
                     file.Close();
 
@@ -922,7 +922,7 @@ namespace AntivirusProject
                         {
                             if (line.Contains("ClamAV"))
                                 line = line.Replace("ClamAV", "garlaRex Free Antivirus");
-                            txtUpdateLogo.Text += line + Environment.NewLine;
+                            txtUpdateLog.Text += line + Environment.NewLine;
                         }
                         file.Close();
 
@@ -955,15 +955,15 @@ namespace AntivirusProject
                 if (Resultado.Contains("ClamAV"))
                     Resultado = Resultado.Replace("ClamAV", "garlaRex Free Antivirus");
             }
-            if (txtUpdateLogo.Dispatcher.CheckAccess())
+            if (txtUpdateLog.Dispatcher.CheckAccess())
             {
-                txtUpdateLogo.Text = Resultado;
+                txtUpdateLog.Text = Resultado;
                 return;
             }
-            this.txtUpdateLogo.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
+            this.txtUpdateLog.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
             {
 
-                this.txtUpdateLogo.Text = Resultado;
+                this.txtUpdateLog.Text = Resultado;
             }));
         }
 

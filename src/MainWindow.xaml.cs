@@ -24,7 +24,7 @@ namespace AntivirusProject
         /// <summary>
         /// Always stored wrapped in double quotes, and written to PathScan whenever it changes.
         /// </summary>
-        public string SelectedImagePath { get; set; }
+        public string ScanPath { get; set; }
         /// <summary>
         /// 1 while a scan or update is running, 0 otherwise; Window_Closing and every start path
         /// check these.
@@ -150,8 +150,8 @@ namespace AntivirusProject
 
             txtUpdateInfo.Text = "Last Update was do at: " + Convert.ToString(regtools.Read("LastUpdate"));
             
-            this.SelectedImagePath = "\"" + value + "\"";
-            regtools.Write("PathScan", this.SelectedImagePath);
+            this.ScanPath = "\"" + value + "\"";
+            regtools.Write("PathScan", this.ScanPath);
             // A raised Click also starts the ScanAnimation storyboard, since the window's
             // EventTrigger listens for the routed event, not for mouse input.
             this.btnScan.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -405,7 +405,7 @@ namespace AntivirusProject
             TreeViewItem item = ((TreeView)sender).SelectedItem as TreeViewItem;
             if (item == null)
                 return;
-            SelectedImagePath = "";
+            ScanPath = "";
             string str = "";
             string sep = "";
             while (true)
@@ -413,14 +413,14 @@ namespace AntivirusProject
                 str = item.Header.ToString();
                 if (str.Contains("\\"))
                     sep = "";
-                SelectedImagePath = str + sep + SelectedImagePath;
+                ScanPath = str + sep + ScanPath;
                 if (item.Parent.GetType().Equals(typeof(TreeView)))
                     break;
                 item = (TreeViewItem)item.Parent;
                 sep = "\\";
             }
-            SelectedImagePath = "\"" + SelectedImagePath + "\"";
-            regtools.Write("PathScan", SelectedImagePath);
+            ScanPath = "\"" + ScanPath + "\"";
+            regtools.Write("PathScan", ScanPath);
             this.btnScan.IsEnabled = true;
             if (this.scanStatus == 0)
                 this.imgScan.Source = new PngBitmapDecoder(new Uri("pack://application:,,,/garlaRex Free Antivirus;component/Images/start.png"), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
@@ -794,8 +794,8 @@ namespace AntivirusProject
                 MessageBox.Show("Please wait until the scan/update process is over.", "garlaRex Free Antivirus", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            this.SelectedImagePath = "\"" + path + "\"";
-            regtools.Write("PathScan", this.SelectedImagePath);
+            this.ScanPath = "\"" + path + "\"";
+            regtools.Write("PathScan", this.ScanPath);
             this.btnScan.IsEnabled = true;
             this.btnScan.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             this.tabControl1.SelectedIndex = 0;

@@ -949,21 +949,21 @@ namespace AntivirusProject
         /// </summary>
         private void ClamProcess_OutputDataReceived_Update(object sender, DataReceivedEventArgs e)
         {
-            String Resultado = e.Data;
-            if (Resultado != null)
+            String line = e.Data;
+            if (line != null)
             {
-                if (Resultado.Contains("ClamAV"))
-                    Resultado = Resultado.Replace("ClamAV", "garlaRex Free Antivirus");
+                if (line.Contains("ClamAV"))
+                    line = line.Replace("ClamAV", "garlaRex Free Antivirus");
             }
             if (txtUpdateLog.Dispatcher.CheckAccess())
             {
-                txtUpdateLog.Text = Resultado;
+                txtUpdateLog.Text = line;
                 return;
             }
             this.txtUpdateLog.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
             {
 
-                this.txtUpdateLog.Text = Resultado;
+                this.txtUpdateLog.Text = line;
             }));
         }
 

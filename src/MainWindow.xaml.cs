@@ -552,7 +552,7 @@ namespace AntivirusProject
                 checkvalue = Convert.ToInt32(regtools.Read("AfterDay"));
                 // The test is strictly greater: with AfterDay at 3, an update 3.5 days old
                 // triggers a new one, but one exactly 3 days old does not.
-                if ((DateTime.Now.Subtract(lastupdate)).TotalDays > checkvalue)
+                if (DateTime.Now.Subtract(lastupdate).TotalDays > checkvalue)
                 {
 
                     
@@ -779,8 +779,7 @@ namespace AntivirusProject
             {
                 
                 TextRange tr = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
-                string type = DataFormats.Rtf;
-                tr.Load(fs, type);
+                tr.Load(fs, DataFormats.Rtf);
             }
         }
         /// <summary>
